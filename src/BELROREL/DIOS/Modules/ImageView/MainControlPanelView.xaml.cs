@@ -1,0 +1,127 @@
+using System.ComponentModel;
+using Prism.Common;
+using Prism.Regions;
+using LANVETOR.DIOS.Modules.ImageView.ControlPanel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Prism.Events;
+using BELROREL.RAD.Infrastructure.Events;
+
+namespace BELROREL.DIOS.Modules.ImageView
+{
+    /// <summary>
+    /// Interaction logic for MainControlPanelView.xaml
+    /// </summary>
+    public partial class MainControlPanelView : System.Windows.Controls.UserControl
+    {
+        MainControlPanelViewModel _controlPanelViewModel = null;
+        IEventAggregator _eventAggregator;
+
+        /// <summary>
+        /// Sets ButtonDisabledInMultigrid on the view model before it becomes the DataContext, so
+        /// the first binding pass already reads it.
+        /// </summary>
+        public MainControlPanelView(MainControlPanelViewModel controlPanelViewModel, IEventAggregator eventAggregator)
+        {
+            InitializeComponent();
+            controlPanelViewModel.ButtonDisabledInMultigrid = true;
+            this._controlPanelViewModel = controlPanelViewModel;
+            this.DataContext = this._controlPanelViewModel;
+            this._eventAggregator = eventAggregator;
+
+            // Each change of the region context passes its value, as a string, to
+            // AttachImageControl. The value is never checked for null, so a null context throws in
+            // the handler.
+            RegionContext.GetObservableContext(this).PropertyChanged += new PropertyChangedEventHandler(ControlPanelView_PropertyChanged);
+            this.Loaded += new RoutedEventHandler(OnLoaded);
+        }
+
+        /// <summary>
+        /// Load runs on every Loaded event, which can fire more than once if the control is removed
+        /// and added back. After that the panel always starts with the tool grid shown and the
+        /// rejection controls hidden.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            this._controlPanelViewModel.Load();
+            this.btnReject.Visibility = Visibility.Hidden;
+            this.dockBottom.Visibility = Visibility.Hidden;
+            this.dockTop.Visibility = Visibility.Visible;
+            this.btnReject.Visibility = Visibility.Hidden;
+            this.btnReturn.Visibility = Visibility.Hidden;
+            this.bdTitle.Visibility = Visibility.Hidden;
+        }
+
+        void ControlPanelView_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // The sender is assumed to be the ObservableObject<object> from GetObservableContext.
+            // Any other sender makes observable null and the next line throws.
+            ObservableObject<object> observable = sender as ObservableObject<object>;
+            object c = observable.Value;
+            _controlPanelViewModel.AttachImageControl(c.ToString());
+        }
+
+        public void RotateDegreeTextBox_KeyDown(object sender, KeyEventArgs e)
+        {
+        }
+
+
+        public void RotateAnyDegree_OnMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        public void RotateAnyDegree_OnMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        private void txbRotateDegree_GotFocus(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void txbRotateDegree_LostFocus(object sender, RoutedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Each rejection reason is a button whose Content is the reason item. That item is
+        /// published unchanged to the exam list under the key "RejectImageCompleted".
+        /// </summary>
+        private void txtlabel_Click(object sender, RoutedEventArgs e)
+        {
+            object c = (sender as Button).Content;
+            _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("RejectImageCompleted", c, "MainControlPanelVM-ExamListVM"));
+        }
+        /// <summary>
+        /// 退片理由返回信息
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>      
+        private void btnReturn_Click(object sender, RoutedEventArgs e)
+        {
+           
+            // This is the reverse of btnReason_Click. The two must keep the same five elements in
+            // step, or some rejection controls stay visible.
+            this.dockBottom.Visibility = Visibility.Hidden;
+            this.dockTop.Visibility = Visibility.Visible;
+            this.btnReject.Visibility = Visibility.Hidden;
+            this.btnReturn.Visibility = Visibility.Hidden;
+            this.bdTitle.Visibility = Visibility.Hidden;
+        }
+        /// <summary>
+        /// 退片理由面板显示
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void btnReason_Click(object sender, RoutedEventArgs e)
+        {
+            // The tool dock is hidden rather than collapsed, so it keeps its layout space while
+            // the rejection panel overlays it.
+            this.dockTop.Visibility = Visibility.Hidden;
+            this.dockBottom.Visibility = Visibility.Visible;
+            this.btnReject.Visibility = Visibility.Visible;
+            this.btnReturn.Visibility = Visibility.Visible;
+            this.bdTitle.Visibility = Visibility.Visible;
+        }
+    }
+}
