@@ -1,14 +1,12 @@
 using BELROREL.DIOS.App.Infrastructure.New.PrismExtension;
 using BELROREL.DIOS.Modules.ImageView.AddAnnotation;
 using BELROREL.DIOS.Modules.ImageView.ImageClip;
-using BELROREL.DIOS.Modules.ImageView.Ioc;
 using BELROREL.DIOS.Modules.ImageView.ImageList;
 using BELROREL.DIOS.Modules.ImageView.ImageProcess;
 using BELROREL.DIOS.Modules.ImageView.MainView;
 using BELROREL.DIOS.Modules.ImageView.Measurements;
 using BELROREL.DIOS.Modules.ImageView.Model;
 using BELROREL.IDX.Controlers.Marks.Config;
-using BELROREL.RAD.Infrastructure.APIManager;
 using LANVETOR.DIOS.Modules.ImageView;
 using LANVETOR.DIOS.Modules.ImageView.ControlPanel;
 using LANVETOR.DIOS.Modules.ImageView.ImageControl;

@@ -1,6 +1,5 @@
 using BELROREL.DIOS.Modules.ImageView.Events;
 using BELROREL.DIOS.Modules.ImageView;
-using BELROREL.RAD.Controls.Events;
 using BELROREL.RAD.Infrastructure;
 using IDX.Controls.ImageView;
 using Prism.Common;

@@ -1,12 +1,10 @@
 using BELROREL.DIOS.Modules.ImageView.Events;
 using BELROREL.DIOS.Modules.ImageView.Interface.ViewModel;
-using BELROREL.RAD.Consts;
 using BELROREL.RAD.Controls;
 using BELROREL.RAD.Infrastructure.Configuration;
 using BELROREL.RAD.Infrastructure.Events;
 using BELROREL.RAD.Infrastructure.Services;
 using IDX.Controls.ImageView;
-using IDX.Controls.ImageView.Helper;
 using Prism.Events;
 using System;
 using System.Windows;

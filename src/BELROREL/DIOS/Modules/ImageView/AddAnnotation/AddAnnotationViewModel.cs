@@ -1,6 +1,6 @@
 using BELROREL.DIOS.Modules.ImageView.Consts;
 using BELROREL.DIOS.Modules.ImageView.Events;
-using BELROREL.RAD.Consts;
+using BELROREL.DIOS.Modules.ImageView.Interface.ViewModel;
 using BELROREL.RAD.Infrastructure.Configuration;
 using BELROREL.RAD.Infrastructure.Events;
 using BELROREL.RAD.Infrastructure.New.PrismExtension;
@@ -17,7 +17,7 @@ using System.Windows.Input;
 
 namespace BELROREL.DIOS.Modules.ImageView.AddAnnotation
 {
-    public class AddAnnotationViewModel : NotificationObject
+    public class AddAnnotationViewModel : NotificationObject, IAddAnnotationViewModel
     {
         private IEventAggregator _eventAggregator;
         public AddAnnotationViewModel(IEventAggregator eventAggregator, SystemConfigManager systemConfigManager)
@@ -137,6 +137,15 @@ namespace BELROREL.DIOS.Modules.ImageView.AddAnnotation
         private void OnAddMarkButtonCommand(object arg)
         {
             NotifyMainControlPanelVMToAddMark(arg.ToString());
+        }
+
+        /// <summary>
+        /// The annotation chosen in the view, added by TriggerAddAnnotationEvent.
+        /// </summary>
+        public string Annotation { get; set; }
+        public void TriggerAddAnnotationEvent()
+        {
+            NotifyMainControlPanelVMToAddMark(Annotation);
         }
 
         /// <summary>

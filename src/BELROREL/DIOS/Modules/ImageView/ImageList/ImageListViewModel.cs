@@ -36,8 +36,6 @@ using BELROREL.DIOS.Modality.AcquisitionService.Model;
 
 using BELROREL.DIOS.Api.Devices;
 using BELROREL.DIOS.Api.Modality;
-using BELROREL.DIOS.Api.Modality.Xray;
-using BELROREL.DIOS.Infrastructure.Interface;
 using BELROREL.DIOS.Api.ImageProcessing;
 
 namespace BELROREL.DIOS.Modules.ImageView.ImageList
@@ -636,7 +634,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                         imageViewItem.AcquisitionMode = AcquisitionMode.Tomo.ToString();
                         break;
                     case "PulseSerial":
-                        imageViewItem.AcquisitionMode = AcquisitionMode.PluseSerial.ToString();
+                        imageViewItem.AcquisitionMode = AcquisitionMode.PulseSerial.ToString();
                         break;
                     default:
                         imageViewItem.AcquisitionMode = AcquisitionMode.Normal.ToString();

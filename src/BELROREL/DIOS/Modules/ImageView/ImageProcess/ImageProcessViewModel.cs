@@ -1,5 +1,4 @@
 using BELROREL.DIOS.Api.Modality.Protocol;
-using BELROREL.DIOS.Api.Modality.Xray.Protocol;
 using BELROREL.DIOS.Modality.ProtocolService.Model.Xray;
 using BELROREL.DIOS.Modules.ImageView.Model;
 using BELROREL.RAD.Infrastructure.New.PrismExtension;

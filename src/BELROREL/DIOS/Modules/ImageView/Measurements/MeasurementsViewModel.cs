@@ -2,7 +2,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Measurements
 {
     using BELROREL.DIOS.Modules.ImageView.Events;
     using BELROREL.RAD.Infrastructure.New.PrismExtension;
-    using VALNORIX.Commons.Enums;
+    using global::IDX.Commons.Enums;
     using Prism.Events;
     using System.Windows;
     using System.Windows.Input;

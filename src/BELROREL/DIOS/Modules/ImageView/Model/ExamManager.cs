@@ -139,6 +139,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
                 WorkStationID = acquisitionContext.WorkStationID,
                 IsAcquired = (view.ExposeStatus == ExposeStatus.NOTEXPOSE.ToString())
             };
+            _acquisitionViewTable.Add(acquisitionView);
             return acquisitionView;
         }
 

@@ -1,6 +1,5 @@
 using BELROREL.DIOS.Api.Infrastructure.Utils;
 using BELROREL.DIOS.Api.Modality.Protocol;
-using BELROREL.DIOS.Api.Modality.Xray.Protocol;
 using BELROREL.DIOS.Modality.ProtocolService.Model.Resources;
 using BELROREL.DIOS.Modality.ProtocolService.Model.Xray.Resources;
 using System.Collections.Generic;

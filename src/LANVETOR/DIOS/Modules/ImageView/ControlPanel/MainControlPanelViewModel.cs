@@ -1701,7 +1701,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                     new QueryCriteria()
                     {
                         Field = "StudyID",
-                        QueryOperator = QueryOperator.Eqault,
+                        QueryOperator = QueryOperator.Equal,
                         FieldValue = studyID
                     }
                 }

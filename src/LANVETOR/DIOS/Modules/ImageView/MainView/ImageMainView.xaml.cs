@@ -1,6 +1,5 @@
 using BELROREL.DIOS.Modules.ImageView.Events;
 using BELROREL.DIOS.Modules.ImageView.MainView;
-using BELROREL.RAD.Controls.Events;
 using Prism.Events;
 using System;
 using System.Reflection;
