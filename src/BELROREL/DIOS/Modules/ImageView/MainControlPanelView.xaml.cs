@@ -7,6 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Prism.Events;
 using BELROREL.RAD.Infrastructure.Events;
+using IDX.Commons.Enums;
+using System;
+using System.Windows.Threading;
 
 namespace BELROREL.DIOS.Modules.ImageView
 {
@@ -17,6 +20,8 @@ namespace BELROREL.DIOS.Modules.ImageView
     {
         MainControlPanelViewModel _controlPanelViewModel = null;
         IEventAggregator _eventAggregator;
+        DispatcherTimer _rotateTimer;
+        int _rotateStep;
 
         /// <summary>
         /// Sets ButtonDisabledInMultigrid on the view model before it becomes the DataContext, so
@@ -62,17 +67,53 @@ namespace BELROREL.DIOS.Modules.ImageView
             _controlPanelViewModel.AttachImageControl(c.ToString());
         }
 
+        /// <summary>
+        /// Enter applies the typed angle; text that is not a whole number is taken as 0.
+        /// </summary>
         public void RotateDegreeTextBox_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.Enter)
+            {
+                RotateBy(0);
+            }
         }
 
 
         public void RotateAnyDegree_OnMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            if (_rotateTimer != null)
+                _rotateTimer.Stop();
         }
 
+        /// <summary>
+        /// rpbUp steps the angle up and rpbDown down by one degree, once at once and again every
+        /// 100 ms while the button is held.
+        /// </summary>
         public void RotateAnyDegree_OnMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            _rotateStep = sender == rpbUp ? 1 : -1;
+            RotateBy(_rotateStep);
+            if (_rotateTimer == null)
+            {
+                _rotateTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+                _rotateTimer.Tick += (s, args) => RotateBy(_rotateStep);
+            }
+            _rotateTimer.Start();
+        }
+
+        /// <summary>
+        /// Moves the angle in txtRotateDegree by step, kept within 0-359, and rotates the attached
+        /// image to it.
+        /// </summary>
+        void RotateBy(int step)
+        {
+            int angle;
+            int.TryParse(txtRotateDegree.Text, out angle);
+            angle = ((angle + step) % 360 + 360) % 360;
+            txtRotateDegree.Text = angle.ToString();
+            var imageControl = _controlPanelViewModel.AttachedImageControl;
+            if (imageControl != null)
+                imageControl.SetFunction(ButtonFunctions.RotateAnyDegree, angle);
         }
 
         private void txbRotateDegree_GotFocus(object sender, RoutedEventArgs e)

@@ -53,6 +53,7 @@ namespace BELROREL.DIOS.Modules.ImageView.AddAnnotation
         }
         private void SetUICbxValue(int val)
         {
+            this.cbCustomizedText.SelectedIndex = val;
         }
 
         /// <summary>
