@@ -1,0 +1,108 @@
+using BELROREL.DIOS.Api.DeviceManagement;
+using BELROREL.DIOS.Api.Modality.Acquisition;
+using BELROREL.DIOS.Api.Modality.DICOM;
+using BELROREL.DIOS.Api.Modality.Protocol;
+using BELROREL.DIOS.Api.Modality.Study;
+using BELROREL.DIOS.Modules.ImageView;
+using BELROREL.DIOS.Modules.ImageView.Interface.Model;
+using BELROREL.RAD.Infrastructure;
+using BELROREL.RAD.Infrastructure.Configuration;
+using BELROREL.RAD.Infrastructure.Model;
+using BELROREL.RAD.Infrastructure.WorkFlow;
+using BELROREL.RAD.Modules.Common.LifeEvent;
+using BELROREL.RAD.Modules.Worklist.Interface.ViewModel;
+using BELROREL.RAD.ServiceProxy;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Regions;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace ImageViewHost
+{
+    /// <summary>
+    /// The console shell's part: the container and the host's services, the shell's two regions,
+    /// the module's start, then the "Process" step for the sample study.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main()
+        {
+            var app = new Application();
+            // The aggregator captures the UI thread's context for ThreadOption.UIThread.
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
+
+            var container = new UnityContainerExtension();
+            RegisterHostServices(container);
+
+            var shell = new Window { Title = "Image view", Width = 1280, Height = 800 };
+            var shellGrid = new Grid();
+            var mainContent = new ContentControl();
+            RegionManager.SetRegionName(mainContent, "ShellView_MainContentRegion");
+            var dialog = new ContentControl();
+            RegionManager.SetRegionName(dialog, "DialogRegion");
+            shellGrid.Children.Add(mainContent);
+            shellGrid.Children.Add(dialog);
+            shell.Content = shellGrid;
+            shell.Show();
+
+            var module = new Module();
+            module.RegisterTypes(container);
+            module.OnInitialized(container);
+
+            var workFlowManager = container.Resolve<WorkFlowManager>();
+            workFlowManager.Invoke("Process", new ImageViewArgs { StudyIDs = new List<string> { ConfigurationManager.AppSettings["SampleStudyID"] } });
+
+            app.Run(shell);
+        }
+
+        private static void RegisterHostServices(UnityContainerExtension container)
+        {
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string data = Path.Combine(baseDirectory, ConfigurationManager.AppSettings["DataFolder"]);
+            var eventAggregator = new EventAggregator();
+            var studyService = new StudyService(data);
+
+            container.RegisterInstance<IEventAggregator>(eventAggregator);
+            container.RegisterInstance(eventAggregator.GetEvent<ImageEvent>());
+            container.RegisterInstance(eventAggregator.GetEvent<StudyEvent>());
+            container.RegisterInstance<IRegionManager>(new RegionManager(container));
+            container.RegisterInstance(new WorkFlowManager());
+            container.RegisterInstance(new LocalizationConfigManager());
+            container.RegisterInstance(new ViewConfigManager());
+            container.RegisterInstance(new SystemConfigManager());
+            container.RegisterInstance(new ScreenConfigManager());
+            container.RegisterInstance(new PrivilegeManager());
+            container.RegisterInstance(new DeviceManager());
+            container.RegisterInstance(new AcquisitionService());
+            container.RegisterInstance(new DICOMIOService());
+            container.RegisterInstance(studyService);
+            container.RegisterInstance(new StudyManager(studyService));
+            container.RegisterInstance(new ImageFileService(data));
+            container.RegisterInstance(new PPACSService(Path.Combine(baseDirectory, ConfigurationManager.AppSettings["ImageFolder"])));
+            container.RegisterInstance(new DICOMNodeService(data));
+            container.RegisterInstance(new BodyPartService(data));
+            container.RegisterInstance(new PatientTypeService(data));
+            container.RegisterInstance(new PatientTypeConfigService(data));
+            container.RegisterInstance(new ProcedureService(data));
+            container.RegisterInstance(new ProcedureViewService(data));
+            container.RegisterInstance(new ProcessingTemplateService(data));
+            container.RegisterInstance<ISendViewModel>(new SendViewModel());
+        }
+
+        /// <summary>
+        /// The worklist module's send dialog, which receives the images to send.
+        /// </summary>
+        private class SendViewModel : ISendViewModel
+        {
+            public List<WorkImage> WorkImages { get; set; }
+        }
+    }
+}
