@@ -229,11 +229,17 @@ namespace BELROREL.IDX.Controlers.Marks.Config
     public static class Setting
     {
         /// <summary>
-        /// The marks' image folder: the setting "MarkImagePath", else Marks in the base directory.
+        /// The marks' image folder, ending in a separator: the setting "MarkImagePath", else Marks
+        /// in the base directory. Its Temp folder, where new marks are drawn, is made when missing.
         /// </summary>
         public static string MarkImagePath
         {
-            get { return ConfigurationManager.AppSettings["MarkImagePath"] ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Marks"); }
+            get
+            {
+                string folder = ConfigurationManager.AppSettings["MarkImagePath"] ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Marks");
+                Directory.CreateDirectory(Path.Combine(folder, "Temp"));
+                return folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            }
         }
     }
 }
