@@ -81,9 +81,9 @@ namespace BELROREL.DIOS.Modules.ImageView.AddAnnotation
 
         private void BtnDeleteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Triggers the same handlers as the single delete button rather than running separate
-            // logic.
-            this.btnDelete.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            // Runs the single delete button's command rather than separate logic; raising its
+            // Click event would not run the command.
+            this.btnDelete.Command.Execute(this.btnDelete.CommandParameter);
         }
 
         private void Label_PreviewMouseUp(object sender, MouseButtonEventArgs e)

@@ -236,6 +236,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             {
                 _imageControlManager.ImageViewContext.IsAcquisitionProcess = value && this._rejectImagePrivilege;
                 RaisePropertyChanged("IsAcquisitionProcess");
+                RaisePropertyChanged("IsImageView");
             }
         }
         public bool IsImageView
@@ -1002,6 +1003,8 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             string markimagename = Path.GetRandomFileName() + ".bmp";
             string filename = filepath + markimagename;
             Bitmap image = this.CreateImage(text);
+            if (image == null)
+                return;
             image.Save(filename);
             MarkItem temMarkItem = new MarkItem();
             temMarkItem.MarkName = text;
@@ -1011,7 +1014,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         }
         private Bitmap CreateImage(string text)
         {
-            // An empty text gives a null bitmap, and the Save call above then throws.
+            // An empty text gives a null bitmap, and AddCustomMark then adds no mark.
             if (string.IsNullOrEmpty(text))
                 return null;
             BELROREL.IDX.Controlers.Marks.Config.MarkItem markitemtemp = new BELROREL.IDX.Controlers.Marks.Config.MarkItem();
