@@ -1,10 +1,12 @@
 // Stand-in for the image viewer control (IDX.Controls.ImageView.ViewControl), a renderer that is not
-// rebuilt: it keeps the layout, the selected image, the last function, the fit-in-shutter flag and
-// the processing parameters, raises its change events, and shows the names of the files its bound
-// composition loaded.
+// rebuilt: it shows the names of the files its bound composition shows and selects the image it
+// shows (its SOP instance UID is the file's name), keeps the layout, the fit-in-shutter flag and
+// each shown image's processing parameters, saves through the composition, raises its change
+// events, and logs the functions it is asked to apply.
 using IDX.Commons.Dictionary.Measurements.ROIItems;
 using IDX.Commons.Enums;
 using IDX.IMC.Engine.Container;
+using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -17,9 +19,11 @@ namespace IDX.Controls.ImageView
 {
     public class ViewControl : UserControl
     {
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(ViewControl));
         private readonly TextBlock _fileNames = new TextBlock();
+        // Each shown image's processing parameters (JSON in the engine's shape) by SOP instance UID.
+        private readonly Dictionary<string, string> _processParams = new Dictionary<string, string>();
         private IMCComposition _composition;
-        private string _processParam = "{}";
 
         public ViewControl()
         {
@@ -35,23 +39,12 @@ namespace IDX.Controls.ImageView
         public string SelectedSOPInstanceUID { get; private set; }
         public bool FitInShutterEnbaled { get; set; }
 
-        /// <summary>
-        /// The function last set and its parameter (for RotateAnyDegree, the angle).
-        /// </summary>
-        public ButtonFunctions Function { get; private set; }
-        public object FunctionParameter { get; private set; }
-
-        /// <summary>
-        /// The window width and level moved so far by SetWindowLevelOffSet.
-        /// </summary>
-        public int WindowWidthOffset { get; private set; }
-        public int WindowLevelOffset { get; private set; }
-
         public void BindingIMCComposition(IMCComposition composition)
         {
             if (_composition != null)
                 _composition.LoadedFilesChanged -= OnLoadedFilesChanged;
             _composition = composition;
+            IMCComposition.Bound = composition;
             if (_composition != null)
                 _composition.LoadedFilesChanged += OnLoadedFilesChanged;
             OnLoadedFilesChanged(this, EventArgs.Empty);
@@ -59,22 +52,25 @@ namespace IDX.Controls.ImageView
 
         public void Clear()
         {
-            SelectedSOPInstanceUID = null;
-            Function = ButtonFunctions.None;
-            FunctionParameter = null;
+            if (_composition != null)
+                _composition.Clear();
         }
 
         /// <summary>
-        /// The viewer checks the image it shows.
+        /// The viewer checks the images it shows.
         /// </summary>
         public List<string> GetCheckedSOPInstanceUIDList()
         {
-            return SelectedSOPInstanceUID == null ? new List<string>() : new List<string> { SelectedSOPInstanceUID };
+            return ShownFiles().Select(Path.GetFileNameWithoutExtension).ToList();
         }
 
+        /// <summary>
+        /// The selected image's processing parameters, "{}" when it has none.
+        /// </summary>
         public string GetProcessParam()
         {
-            return _processParam;
+            string param;
+            return SelectedSOPInstanceUID != null && _processParams.TryGetValue(SelectedSOPInstanceUID, out param) ? param : "{}";
         }
 
         /// <summary>
@@ -97,26 +93,29 @@ namespace IDX.Controls.ImageView
 
         public void Process(Hashtable processParameters)
         {
-            _processParam = JsonConvert.SerializeObject(processParameters);
+            if (SelectedSOPInstanceUID != null)
+                _processParams[SelectedSOPInstanceUID] = JsonConvert.SerializeObject(processParameters);
         }
 
+        /// <summary>
+        /// The composition writes the shown image to the file named in the save parameters.
+        /// </summary>
         public bool Save(Hashtable saveParameters)
         {
-            return _composition != null && _composition.LoadedFiles.Count > 0;
+            return _composition != null && (bool)_composition.Call("IDX.IMC.Engine.LoadFile", "Save", new object[] { _composition.AppID, "/0,0,0,0", 0, saveParameters });
         }
 
         public void SetFunction(ButtonFunctions function, object parameter)
         {
-            Function = function;
-            FunctionParameter = parameter;
+            _logger.Info("SetFunction(function, parameter): " + function + ", " + parameter);
         }
 
         /// <summary>
-        /// A function applies only to a loaded image.
+        /// A function applies only to a shown image.
         /// </summary>
         public bool SetFunction_CanExecute(ButtonFunctions function, object parameter)
         {
-            return _composition != null && _composition.LoadedFiles.Count > 0;
+            return ShownFiles().Count > 0;
         }
 
         public void SetImageLayout(string layout)
@@ -137,14 +136,30 @@ namespace IDX.Controls.ImageView
 
         public void SetWindowLevelOffSet(int windowWidthOffset, int windowLevelOffset)
         {
-            WindowWidthOffset += windowWidthOffset;
-            WindowLevelOffset += windowLevelOffset;
+            _logger.Info("SetWindowLevelOffSet(windowWidthOffset, windowLevelOffset): " + windowWidthOffset + ", " + windowLevelOffset);
         }
 
+        private List<string> ShownFiles()
+        {
+            return _composition == null ? new List<string>() : _composition.LoadedFiles;
+        }
+
+        /// <summary>
+        /// Lists the shown files, reads the parameters of an image shown for the first time from
+        /// the JSON file beside it, and selects the first shown image.
+        /// </summary>
         private void OnLoadedFilesChanged(object sender, EventArgs e)
         {
-            var files = _composition == null ? new List<string>() : _composition.LoadedFiles;
+            var files = ShownFiles();
             _fileNames.Text = string.Join(Environment.NewLine, files.Select(Path.GetFileName));
+            foreach (var file in files)
+            {
+                string sopInstanceUID = Path.GetFileNameWithoutExtension(file);
+                string paramFile = Path.ChangeExtension(file, ".json");
+                if (!_processParams.ContainsKey(sopInstanceUID) && File.Exists(paramFile))
+                    _processParams[sopInstanceUID] = File.ReadAllText(paramFile);
+            }
+            SetSelectedSOPInstanceUID(files.Count == 0 ? null : Path.GetFileNameWithoutExtension(files[0]));
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-ins for the maker's device, acquisition, image processing and DICOM I/O APIs
-// (BELROREL.DIOS.Api.*). The devices and servers behind them are not rebuilt: each call is logged
-// and the little state a later call reads is kept. StreamHelper and AsyncHelper are plain code.
+// (BELROREL.DIOS.Api.*). The devices and servers behind them are not rebuilt: each call is logged,
+// the little state a later call reads is kept, and the processing server hands its results to the
+// imaging engine and announces them. StreamHelper and AsyncHelper are plain code.
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ namespace BELROREL.DIOS.Api.Devices
 
     public enum SequenceState
     {
+        Idle,
         PostProc
     }
 
@@ -41,7 +43,7 @@ namespace BELROREL.DIOS.Api.Devices
     }
 
     /// <summary>
-    /// The X-ray subsystem; here it stays in post-processing.
+    /// The X-ray subsystem; here it rests, with no sequence running.
     /// </summary>
     public class RADSubsystem
     {
@@ -66,18 +68,59 @@ namespace BELROREL.DIOS.Api.DeviceManagement
 
 namespace BELROREL.DIOS.Api.ImageProcessing
 {
+    using BELROREL.DIOS.Api.Modality.DICOM;
+    using BELROREL.DIOS.Api.Modality.Study;
+    using BELROREL.DIOS.Modality.StudyService.Model.Study;
+    using BELROREL.RAD.Infrastructure.Communication;
+    using BELROREL.RAD.Infrastructure.Events;
+    using global::IDX.IMC.Engine.Container;
+    using Prism.Events;
+
     /// <summary>
-    /// The image processing server: each request is logged.
+    /// The image processing server: a reprocessed image is handed to the imaging engine the viewer
+    /// is bound to and its arrival announced; accept and reject set the status of the image it last
+    /// processed in the study store; a TOMO reconstruction announces its begin and end. Each
+    /// request is logged.
     /// </summary>
     public class ProcessService2
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ProcessService2));
+        private readonly IEventAggregator _eventAggregator;
+        private readonly PPACSService _ppacsService;
+        private readonly StudyService _studyService;
+        private string _processedSopUID;
 
-        public void AcceptImage() { _logger.Info("AcceptImage()"); }
+        public ProcessService2(IEventAggregator eventAggregator, PPACSService ppacsService, StudyService studyService)
+        {
+            _eventAggregator = eventAggregator;
+            _ppacsService = ppacsService;
+            _studyService = studyService;
+        }
 
-        public void RejectImage(string reason) { _logger.Info("RejectImage(reason): " + reason); }
+        public void AcceptImage()
+        {
+            _logger.Info("AcceptImage()");
+            SetImageStatus(ImageStatus.ACCEPT);
+        }
 
-        public void ReprocessImage(string primarySopUID) { _logger.Info("ReprocessImage(primarySopUID): " + primarySopUID); }
+        public void RejectImage(string reason)
+        {
+            _logger.Info("RejectImage(reason): " + reason);
+            SetImageStatus(ImageStatus.REJECT);
+        }
+
+        public void ReprocessImage(string primarySopUID)
+        {
+            _logger.Info("ReprocessImage(primarySopUID): " + primarySopUID);
+            _processedSopUID = primarySopUID;
+            IMCComposition composition = IMCComposition.Bound;
+            if (composition != null)
+            {
+                string dcmFile = Path.Combine(_ppacsService.GetPPacsInfo().ImageFolder, primarySopUID + ".dcm");
+                composition.Call("IDX.IMC.Engine.LoadFile", "LoadDicomFile", new object[] { composition.AppID, dcmFile });
+            }
+            Announce(Notification.Topic.IDX_DEVICE.ToString(), Notification.Message.ProcessingImageArrived.ToString());
+        }
 
         public void SaveAsImage() { _logger.Info("SaveAsImage()"); }
 
@@ -86,7 +129,25 @@ namespace BELROREL.DIOS.Api.ImageProcessing
         public Task StartTOMOReconstructionAsync(string primarySopUID)
         {
             _logger.Info("StartTOMOReconstructionAsync(primarySopUID): " + primarySopUID);
+            Announce("TOMO", "ReconstructionBegin");
+            Announce("TOMO", "ReconstructionEnd");
             return Task.FromResult(0);
+        }
+
+        private void Announce(string topic, string messageId)
+        {
+            _eventAggregator.GetEvent<AppMessageEvent>().Publish(new AppMessageEventArgs { Topic = topic, MessageId = messageId, Timestamp = DateTime.Now });
+        }
+
+        private void SetImageStatus(ImageStatus status)
+        {
+            View view = _studyService.GetWorks(null)
+                .SelectMany(w => w.Views ?? new List<View>())
+                .FirstOrDefault(v => v.Images != null && v.Images.Any(i => i.PrimarySopUID == _processedSopUID));
+            if (view == null)
+                return;
+            view.Images.First(i => i.PrimarySopUID == _processedSopUID).ImageStatus = status.ToString();
+            _studyService.UpdateSeries(view);
         }
     }
 }

@@ -1,11 +1,13 @@
 // Stand-ins for the maker's imaging libraries (IDX.Commons.*, IDX.IMC.Engine.Container,
 // BELROREL.IDX.Controlers.Marks.Config, VALNORIX.Commons.Enums). The imaging engine is not rebuilt:
-// IMCComposition remembers the files it was asked to load until Clear, and the bus discovery finds
-// no bus on this machine. Logging goes to log4net, JSON to Newtonsoft.Json and the mark drawing to
-// System.Drawing.
+// IMCComposition shows the files it was asked to load until Clear and saves the shown image to the
+// file named, and the bus discovery finds no bus on this machine. Logging goes to log4net, JSON to
+// Newtonsoft.Json and the mark drawing to System.Drawing.
 using log4net;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
@@ -142,8 +144,9 @@ namespace IDX.Commons.ZeroConfig
 namespace IDX.IMC.Engine.Container
 {
     /// <summary>
-    /// The imaging engine's composition: it remembers the DICOM files it is asked to load until
-    /// Clear; the other calls are logged.
+    /// The imaging engine's composition: it shows the DICOM files it is asked to load until Clear,
+    /// and "Save" writes the first image it shows to the file named in the save parameters; the
+    /// other calls are logged.
     /// </summary>
     public class IMCComposition
     {
@@ -154,6 +157,11 @@ namespace IDX.IMC.Engine.Container
             AppID = appId;
             LoadedFiles = new List<string>();
         }
+
+        /// <summary>
+        /// The composition the viewer is bound to; the processing server hands its results to it.
+        /// </summary>
+        public static IMCComposition Bound { get; set; }
 
         public uint AppID { get; private set; }
 
@@ -172,6 +180,8 @@ namespace IDX.IMC.Engine.Container
                 case "LoadDicomFileList":
                     LoadedFiles = File.ReadAllLines((string)parameters[1]).Where(l => l.Trim() != "").ToList();
                     break;
+                case "Save":
+                    return Save((Hashtable)parameters[3]);
                 default:
                     return true;
             }
@@ -183,6 +193,28 @@ namespace IDX.IMC.Engine.Container
         {
             LoadedFiles = new List<string>();
             LoadedFilesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Writes the first shown image to SaveFileList.DCM_PRESENTATION_WWWL.FileName; false when
+        /// nothing is shown, no file is named or the write fails.
+        /// </summary>
+        private bool Save(Hashtable saveParameters)
+        {
+            var saveFileList = saveParameters["SaveFileList"] as JObject;
+            string fileName = (string)saveFileList?["DCM_PRESENTATION_WWWL"]?["FileName"];
+            if (LoadedFiles.Count == 0 || string.IsNullOrEmpty(fileName))
+                return false;
+            try
+            {
+                File.WriteAllBytes(fileName, File.ReadAllBytes(LoadedFiles[0]));
+                return true;
+            }
+            catch (IOException ex)
+            {
+                _logger.Info("Save(saveParameters): " + ex.Message);
+                return false;
+            }
         }
     }
 }
