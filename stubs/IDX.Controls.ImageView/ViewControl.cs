@@ -98,11 +98,12 @@ namespace IDX.Controls.ImageView
         }
 
         /// <summary>
-        /// The composition writes the shown image to the file named in the save parameters.
+        /// The composition writes the selected image to the file named in the save parameters.
         /// </summary>
         public bool Save(Hashtable saveParameters)
         {
-            return _composition != null && (bool)_composition.Call("IDX.IMC.Engine.LoadFile", "Save", new object[] { _composition.AppID, "/0,0,0,0", 0, saveParameters });
+            string selectedFile = ShownFiles().FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == SelectedSOPInstanceUID);
+            return _composition != null && _composition.Save(selectedFile, saveParameters);
         }
 
         public void SetFunction(ButtonFunctions function, object parameter)

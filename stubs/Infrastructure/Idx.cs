@@ -181,7 +181,7 @@ namespace IDX.IMC.Engine.Container
                     LoadedFiles = File.ReadAllLines((string)parameters[1]).Where(l => l.Trim() != "").ToList();
                     break;
                 case "Save":
-                    return Save((Hashtable)parameters[3]);
+                    return Save(LoadedFiles.FirstOrDefault(), (Hashtable)parameters[3]);
                 default:
                     return true;
             }
@@ -196,18 +196,18 @@ namespace IDX.IMC.Engine.Container
         }
 
         /// <summary>
-        /// Writes the first shown image to SaveFileList.DCM_PRESENTATION_WWWL.FileName; false when
-        /// nothing is shown, no file is named or the write fails.
+        /// Writes the shown image to SaveFileList.DCM_PRESENTATION_WWWL.FileName; false when no
+        /// image or no file is named or the write fails.
         /// </summary>
-        private bool Save(Hashtable saveParameters)
+        public bool Save(string shownFile, Hashtable saveParameters)
         {
             var saveFileList = saveParameters["SaveFileList"] as JObject;
             string fileName = (string)saveFileList?["DCM_PRESENTATION_WWWL"]?["FileName"];
-            if (LoadedFiles.Count == 0 || string.IsNullOrEmpty(fileName))
+            if (string.IsNullOrEmpty(shownFile) || string.IsNullOrEmpty(fileName))
                 return false;
             try
             {
-                File.WriteAllBytes(fileName, File.ReadAllBytes(LoadedFiles[0]));
+                File.WriteAllBytes(fileName, File.ReadAllBytes(shownFile));
                 return true;
             }
             catch (IOException ex)
