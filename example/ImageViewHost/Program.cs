@@ -9,7 +9,11 @@ using BELROREL.RAD.Infrastructure;
 using BELROREL.RAD.Infrastructure.Configuration;
 using BELROREL.RAD.Infrastructure.Model;
 using BELROREL.RAD.Infrastructure.WorkFlow;
+using BELROREL.RAD.Modules.Acquisition.Interface.Interface;
 using BELROREL.RAD.Modules.Common.LifeEvent;
+using BELROREL.RAD.Modules.Print.Interface;
+using BELROREL.RAD.Modules.Stitch.Interface;
+using BELROREL.RAD.Modules.Worklist.Interface;
 using BELROREL.RAD.Modules.Worklist.Interface.ViewModel;
 using BELROREL.RAD.ServiceProxy;
 using Prism.Events;
@@ -27,22 +31,45 @@ using System.Windows.Threading;
 namespace ImageViewHost
 {
     /// <summary>
-    /// The console shell's part: the container and the host's services, the shell's two regions,
-    /// the module's start, then the "Process" step for the sample study.
+    /// The console shell's part: logging, the container and the host's services, the shell's two
+    /// regions and its way to the other steps, the module's start, then the "Process" step for the
+    /// sample study.
     /// </summary>
     public static class Program
     {
         [STAThread]
         public static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             var app = new Application();
             // The aggregator captures the UI thread's context for ThreadOption.UIThread.
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
 
             var container = new UnityContainerExtension();
             RegisterHostServices(container);
+            var workFlowManager = container.Resolve<WorkFlowManager>();
+            var studyIDs = new List<string> { ConfigurationManager.AppSettings["SampleStudyID"] };
 
             var shell = new Window { Title = "Image view", Width = 1280, Height = 800 };
+            var shellPanel = new DockPanel();
+            // The shell's navigation: each step is entered through WorkFlowManager.Goto with the
+            // args it takes.
+            var navigation = new StackPanel { Orientation = Orientation.Horizontal };
+            var steps = new Dictionary<string, Func<WorkFlowArgs>>
+            {
+                { "Exam", () => new ExamArgs(studyIDs) },
+                { "Print", () => new PrintArgs() },
+                { "Worklist", () => new WorklistArgs() },
+                { "Stitch", () => new StitchArgs() }
+            };
+            foreach (var step in steps)
+            {
+                var button = new Button { Content = step.Key, Padding = new Thickness(12, 4, 12, 4) };
+                button.Click += (sender, e) => workFlowManager.Goto(step.Key, step.Value(), false);
+                navigation.Children.Add(button);
+            }
+            DockPanel.SetDock(navigation, Dock.Top);
+            shellPanel.Children.Add(navigation);
             var shellGrid = new Grid();
             var mainContent = new ContentControl();
             RegionManager.SetRegionName(mainContent, "ShellView_MainContentRegion");
@@ -50,15 +77,15 @@ namespace ImageViewHost
             RegionManager.SetRegionName(dialog, "DialogRegion");
             shellGrid.Children.Add(mainContent);
             shellGrid.Children.Add(dialog);
-            shell.Content = shellGrid;
+            shellPanel.Children.Add(shellGrid);
+            shell.Content = shellPanel;
             shell.Show();
 
             var module = new Module();
             module.RegisterTypes(container);
             module.OnInitialized(container);
 
-            var workFlowManager = container.Resolve<WorkFlowManager>();
-            workFlowManager.Invoke("Process", new ImageViewArgs { StudyIDs = new List<string> { ConfigurationManager.AppSettings["SampleStudyID"] } });
+            workFlowManager.Invoke("Process", new ImageViewArgs { StudyIDs = studyIDs });
 
             app.Run(shell);
         }

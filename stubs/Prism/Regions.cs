@@ -1,6 +1,8 @@
 // Stand-in for Prism.Regions and Prism.Common.ObservableObject<T> (Prism is not served by the
 // package registry here). A ContentControl with the attached RegionName is a region; the view
-// shown there receives the region's RegionContext through RegionContext.GetObservableContext.
+// shown there receives the region's RegionContext through RegionContext.GetObservableContext. A
+// navigation to a view that nothing registered is logged and changes nothing.
+using log4net;
 using Prism.Ioc;
 using System;
 using System.Collections.Generic;
@@ -61,6 +63,7 @@ namespace Prism.Regions
 
     public class RegionManager : IRegionManager
     {
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(RegionManager));
         // One host, one region manager: regions declared in XAML reach it through these.
         private static IContainerProvider _container;
         private static readonly Dictionary<string, ContentControl> _regions = new Dictionary<string, ContentControl>();
@@ -114,7 +117,10 @@ namespace Prism.Regions
             if (region.Content != null && region.Content.GetType().Name == viewName)
                 return;
             if (!_container.IsRegistered(typeof(object), viewName))
+            {
+                _logger.Info("RequestNavigate(regionName, source): no view registered as " + viewName);
                 return;
+            }
             Show(region, _container.Resolve(typeof(object), viewName));
         }
 
