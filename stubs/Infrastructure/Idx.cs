@@ -212,7 +212,7 @@ namespace IDX.IMC.Engine.Container
             }
             catch (IOException ex)
             {
-                _logger.Info("Save(saveParameters): " + ex.Message);
+                _logger.Info("Save(shownFile, saveParameters): " + ex.Message);
                 return false;
             }
         }
