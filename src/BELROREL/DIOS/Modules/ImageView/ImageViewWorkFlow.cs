@@ -499,8 +499,8 @@ namespace BELROREL.DIOS.Modules.ImageView
                 List<BELROREL.DIOS.Modality.StudyService.Model.Study.Image> images = this._studyService.GetImages(c);
                 foreach (BELROREL.DIOS.Modality.StudyService.Model.Study.Image image in images)
                 {
-                    // Only images still in INITIAL status are passed to Print.
-                    if (image.ImageStatus == BELROREL.DIOS.Modality.StudyService.Model.Study.ImageStatus.INITIAL.ToString())
+                    // Only accepted images are passed to Print.
+                    if (image.ImageStatus == BELROREL.DIOS.Modality.StudyService.Model.Study.ImageStatus.ACCEPT.ToString())
                         argsImages.Add(new BELROREL.RAD.Infrastructure.Model.WorkImage(itemWork, image));
                 }
             }

@@ -96,7 +96,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageClip
                 string viewName = arg.ToString().Trim();
                 this._viewControl.SetFunction(ButtonFunctions.Shutter, viewName);  // IDX 图片裁切设置
 
-                SetCheckedStatus();
+                SetCheckedStatus(ButtonFunctions.Shutter);
             }
             catch (Exception)
             {

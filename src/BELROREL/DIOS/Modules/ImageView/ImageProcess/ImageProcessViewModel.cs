@@ -470,8 +470,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                         Item2Value = ConvertToInt(alg.ImageFunctionElement.Parameters[2].Value, 2);
                         Item3Value = ConvertToInt(alg.ImageFunctionElement.Parameters[3].Value, 3);
 
-                        // Parameter index 0 is read as WL and index 1 as WW here, which is the
-                        // reverse of the min, max and step mapping in LoadOptionInfo.
+                        // Parameter index 0 is read as WL and index 1 as WW, as in LoadOptionInfo.
                         WLValue = alg.ImageFunctionElement.WindowLevelGradeParameters[0].Value;
                         WWValue = alg.ImageFunctionElement.WindowLevelGradeParameters[1].Value;
                         break;
@@ -497,7 +496,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                 case 2:
                     return (int)((am - 1) / 0.2);
                 case 3:
-                    return (int)((am - 0.1) * 10);
+                    return (int)((am - 0.1) * 10) + 1;
                 default:
                     return 0;
             }
@@ -747,15 +746,15 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                 Item3Step = 1;
                 Item4Step = 1;
 
-                // Index 0 gives the WW limits and index 1 gives the WL limits. Min and Max are
+                // Index 0 gives the WL limits and index 1 gives the WW limits. Min and Max are
                 // only published here; the step handlers do not clamp to them.
-                WWMin = imgFunc.WindowLevelGradeParameters[0].Min;
-                WWMax = imgFunc.WindowLevelGradeParameters[0].Max;
-                WWStep = imgFunc.WindowLevelGradeParameters[0].Step;
+                WWMin = imgFunc.WindowLevelGradeParameters[1].Min;
+                WWMax = imgFunc.WindowLevelGradeParameters[1].Max;
+                WWStep = imgFunc.WindowLevelGradeParameters[1].Step;
 
-                WLMin = imgFunc.WindowLevelGradeParameters[1].Min;
-                WLMax = imgFunc.WindowLevelGradeParameters[1].Max;
-                WLStep = imgFunc.WindowLevelGradeParameters[1].Step;
+                WLMin = imgFunc.WindowLevelGradeParameters[0].Min;
+                WLMax = imgFunc.WindowLevelGradeParameters[0].Max;
+                WLStep = imgFunc.WindowLevelGradeParameters[0].Step;
             }
         }
 

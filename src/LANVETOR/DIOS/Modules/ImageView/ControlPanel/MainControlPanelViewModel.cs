@@ -1674,13 +1674,14 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         private List<WorkImage> GetWorkImageEntities()
         {
             List<WorkImage> entities = new List<WorkImage>();
+            List<string> studyIDs = new List<string>();
 
-            // Images are queried per study for every exposed item, so items that share a study add
-            // the same accepted images more than once.
+            // Images are queried once per study of the exposed items.
             foreach (ImageViewItem imageViewItem in AllItemList)
             {
-                if (imageViewItem.ExposeStatus != null && imageViewItem.ExposeStatus == "EXPOSED")
+                if (imageViewItem.ExposeStatus != null && imageViewItem.ExposeStatus == "EXPOSED" && !studyIDs.Contains(imageViewItem.Work.StudyID))
                 {
+                    studyIDs.Add(imageViewItem.Work.StudyID);
                     var imageEntities = GetImages(imageViewItem.Work.StudyID);
                     foreach (var image in imageEntities)
                     {
