@@ -2,7 +2,9 @@
 // rebuilt: it shows the names of the files its bound composition shows and selects the image it
 // shows (its SOP instance UID is the file's name), keeps the layout, the fit-in-shutter flag and
 // each shown image's processing parameters, saves through the composition, raises its change
-// events, and logs the functions it is asked to apply.
+// events, and logs the functions it is asked to apply. The linear measure leaves a selected caliper
+// on a shown image until Clear, Reset or new images; no geometry is computed.
+using IDX.Commons.Dictionary.Measurements;
 using IDX.Commons.Dictionary.Measurements.ROIItems;
 using IDX.Commons.Enums;
 using IDX.IMC.Engine.Container;
@@ -24,6 +26,8 @@ namespace IDX.Controls.ImageView
         // Each shown image's processing parameters (JSON in the engine's shape) by SOP instance UID.
         private readonly Dictionary<string, string> _processParams = new Dictionary<string, string>();
         private IMCComposition _composition;
+        // The caliper the linear measure leaves selected, null when there is none.
+        private ROIItem _selectedROIItem;
 
         public ViewControl()
         {
@@ -73,12 +77,9 @@ namespace IDX.Controls.ImageView
             return SelectedSOPInstanceUID != null && _processParams.TryGetValue(SelectedSOPInstanceUID, out param) ? param : "{}";
         }
 
-        /// <summary>
-        /// No shape is drawn on this stand-in, so none is selected.
-        /// </summary>
         public ROIItem GetSelectedROIItem()
         {
-            return null;
+            return _selectedROIItem;
         }
 
         public string GetSelectedSOPInstanceUID()
@@ -109,6 +110,10 @@ namespace IDX.Controls.ImageView
         public void SetFunction(ButtonFunctions function, object parameter)
         {
             _logger.Info("SetFunction(function, parameter): " + function + ", " + parameter);
+            if (function == ButtonFunctions.LinearityMeasure && ShownFiles().Count > 0)
+                _selectedROIItem = new ROIItem { ROIType = ROIType.CALLIPER, ShapeJOSNString = JsonConvert.SerializeObject(new CalliperValue()) };
+            else if (function == ButtonFunctions.Measurement_Clear || function == ButtonFunctions.Reset)
+                _selectedROIItem = null;
         }
 
         /// <summary>
@@ -152,6 +157,7 @@ namespace IDX.Controls.ImageView
         private void OnLoadedFilesChanged(object sender, EventArgs e)
         {
             var files = ShownFiles();
+            _selectedROIItem = null;
             _fileNames.Text = string.Join(Environment.NewLine, files.Select(Path.GetFileName));
             foreach (var file in files)
             {

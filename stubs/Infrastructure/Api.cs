@@ -79,8 +79,8 @@ namespace BELROREL.DIOS.Api.ImageProcessing
     /// <summary>
     /// The image processing server: a reprocessed image is handed to the imaging engine the viewer
     /// is bound to and its arrival announced; accept and reject set the status of the image it last
-    /// processed in the study store; a TOMO reconstruction announces its begin and end. Each
-    /// request is logged.
+    /// processed in the study store, and Save As copies it to a new image, accepted, in its view;
+    /// a TOMO reconstruction announces its begin and end. Each request is logged.
     /// </summary>
     public class ProcessService2
     {
@@ -122,7 +122,36 @@ namespace BELROREL.DIOS.Api.ImageProcessing
             Announce(Notification.Topic.IDX_DEVICE.ToString(), Notification.Message.ProcessingImageArrived.ToString());
         }
 
-        public void SaveAsImage() { _logger.Info("SaveAsImage()"); }
+        public void SaveAsImage()
+        {
+            _logger.Info("SaveAsImage()");
+            View view = FindProcessedView();
+            if (view == null)
+            {
+                _logger.Info("SaveAsImage(): no processed image to save");
+                return;
+            }
+            Image image = view.Images.First(i => i.PrimarySopUID == _processedSopUID);
+            string folder = _ppacsService.GetPPacsInfo().ImageFolder;
+            int number = 1;
+            while (File.Exists(Path.Combine(folder, _processedSopUID + "." + number + ".dcm")))
+                number++;
+            string sopUID = _processedSopUID + "." + number;
+            File.Copy(Path.Combine(folder, _processedSopUID + ".dcm"), Path.Combine(folder, sopUID + ".dcm"));
+            view.Images.Add(new Image
+            {
+                ImageID = image.ImageID + "." + number,
+                StudyID = image.StudyID,
+                StudyInstanceUID = image.StudyInstanceUID,
+                SeriesInstanceUID = image.SeriesInstanceUID,
+                PrimarySopUID = sopUID,
+                ImageFileName = sopUID + ".dcm",
+                ImageStatus = ImageStatus.ACCEPT.ToString(),
+                ImageType = image.ImageType
+            });
+            _studyService.UpdateSeries(view);
+            _logger.Info("SaveAsImage(): saved as " + sopUID);
+        }
 
         public void SaveImage() { _logger.Info("SaveImage()"); }
 
@@ -139,11 +168,18 @@ namespace BELROREL.DIOS.Api.ImageProcessing
             _eventAggregator.GetEvent<AppMessageEvent>().Publish(new AppMessageEventArgs { Topic = topic, MessageId = messageId, Timestamp = DateTime.Now });
         }
 
-        private void SetImageStatus(ImageStatus status)
+        private View FindProcessedView()
         {
-            View view = _studyService.GetWorks(null)
+            if (_processedSopUID == null)
+                return null;
+            return _studyService.GetWorks(null)
                 .SelectMany(w => w.Views ?? new List<View>())
                 .FirstOrDefault(v => v.Images != null && v.Images.Any(i => i.PrimarySopUID == _processedSopUID));
+        }
+
+        private void SetImageStatus(ImageStatus status)
+        {
+            View view = FindProcessedView();
             if (view == null)
                 return;
             view.Images.First(i => i.PrimarySopUID == _processedSopUID).ImageStatus = status.ToString();
