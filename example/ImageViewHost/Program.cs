@@ -1,4 +1,5 @@
 using BELROREL.DIOS.Api.DeviceManagement;
+using BELROREL.DIOS.Api.ImageProcessing;
 using BELROREL.DIOS.Api.Modality.Acquisition;
 using BELROREL.DIOS.Api.Modality.DICOM;
 using BELROREL.DIOS.Api.Modality.Protocol;
@@ -7,6 +8,7 @@ using BELROREL.DIOS.Modules.ImageView;
 using BELROREL.DIOS.Modules.ImageView.Interface.Model;
 using BELROREL.RAD.Infrastructure;
 using BELROREL.RAD.Infrastructure.Configuration;
+using BELROREL.RAD.Infrastructure.Events;
 using BELROREL.RAD.Infrastructure.Model;
 using BELROREL.RAD.Infrastructure.WorkFlow;
 using BELROREL.RAD.Modules.Acquisition.Interface.Interface;
@@ -23,6 +25,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -33,12 +36,12 @@ namespace ImageViewHost
     /// <summary>
     /// The console shell's part: logging, the container and the host's services, the shell's two
     /// regions and its way to the other steps, the module's start, then the "Process" step for the
-    /// sample study.
+    /// study named on the command line (the sample study by default).
     /// </summary>
     public static class Program
     {
         [STAThread]
-        public static void Main()
+        public static void Main(string[] args)
         {
             log4net.Config.XmlConfigurator.Configure();
             var app = new Application();
@@ -48,7 +51,8 @@ namespace ImageViewHost
             var container = new UnityContainerExtension();
             RegisterHostServices(container);
             var workFlowManager = container.Resolve<WorkFlowManager>();
-            var studyIDs = new List<string> { ConfigurationManager.AppSettings["SampleStudyID"] };
+            string studyID = args.Length > 0 ? args[0] : ConfigurationManager.AppSettings["SampleStudyID"];
+            var studyIDs = new List<string> { studyID };
 
             var shell = new Window { Title = "Image view", Width = 1280, Height = 800 };
             var shellPanel = new DockPanel();
@@ -85,7 +89,25 @@ namespace ImageViewHost
             module.RegisterTypes(container);
             module.OnInitialized(container);
 
-            workFlowManager.Invoke("Process", new ImageViewArgs { StudyIDs = studyIDs });
+            // The acquisition step's part: a study with an exposed image that has no status yet
+            // enters "Process" for that image; any other study is entered for review.
+            var exposedImage = container.Resolve<StudyManager>().GetWork(studyID).Views
+                .Where(v => v.ExposeStatus == "EXPOSED")
+                .SelectMany(v => v.Images)
+                .FirstOrDefault(i => i.ImageStatus == null);
+            workFlowManager.Invoke("Process", new ImageViewArgs { StudyIDs = studyIDs, PrimarySopUID = exposedImage?.PrimarySopUID });
+            if (exposedImage != null)
+            {
+                // The servers' part once the window has rendered (the module's Load runs when its
+                // view loads): the acquired image arrives, then the processing server processes
+                // it, shows it and announces it.
+                shell.ContentRendered += (sender, e) =>
+                {
+                    container.Resolve<IEventAggregator>().GetEvent<AppMessageEvent>().Publish(
+                        new AppMessageEventArgs { Topic = "ImageAcquistion", MessageId = "ECMImageArrived", Timestamp = DateTime.Now });
+                    container.Resolve<ProcessService2>().ReprocessImage(exposedImage.PrimarySopUID);
+                };
+            }
 
             app.Run(shell);
         }
