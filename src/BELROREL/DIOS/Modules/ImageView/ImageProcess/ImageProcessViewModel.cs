@@ -482,21 +482,21 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
 
         /// <summary>
         /// This is the inverse of the scaling in the Item setters. For example, type 0 with 0.8
-        /// gives (0.8 - 0.5) * 10 = 3. The result is truncated toward zero, so float error can lose
-        /// one step (2.9999 becomes 2).
+        /// gives (0.8 - 0.5) * 10 = 3. The result is rounded to the nearest step, so float error
+        /// (2.9999) still gives 3.
         /// </summary>
         private int ConvertToInt(float am, int ParamType)
         {
             switch (ParamType)
             {
                 case 0:
-                    return (int)((am - 0.5) * 10);
+                    return (int)Math.Round((am - 0.5) * 10);
                 case 1:
-                    return (int)((am - 1) / 0.15);
+                    return (int)Math.Round((am - 1) / 0.15);
                 case 2:
-                    return (int)((am - 1) / 0.2);
+                    return (int)Math.Round((am - 1) / 0.2);
                 case 3:
-                    return (int)((am - 0.1) * 10) + 1;
+                    return (int)Math.Round((am - 0.1) * 10) + 1;
                 default:
                     return 0;
             }
