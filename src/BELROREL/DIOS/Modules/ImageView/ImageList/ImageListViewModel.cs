@@ -389,20 +389,20 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
         private List<Work> GetWorks()
         {
             List<Work> works = new List<Work>();
-            // Studies are loaded one at a time. Any exception ends the loop and is swallowed, so
-            // the works loaded before the failing study are kept and the rest are missing without
-            // any error.
+            // Studies are loaded one at a time. A study that throws is logged and left out, and
+            // the studies after it are still loaded.
             if (_processWorkFlowArgs.StudyIDs != null && _processWorkFlowArgs.StudyIDs.Count > 0)
             {
-                try
+                foreach (string studyID in _processWorkFlowArgs.StudyIDs)
                 {
-                    foreach (string studyID in _processWorkFlowArgs.StudyIDs)
+                    try
                     {
                         works.AddRange(_studyManager.LoadWork(new List<string>() { studyID }));
                     }
-                }
-                catch (Exception)
-                {
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex.Message, ex);
+                    }
                 }
             }
 
@@ -520,13 +520,14 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
             // into -1. Only the item's ID is trimmed here, not the target.
             if (targetImageid.Trim() != "")
             {
+                currentIndex = 0;
                 foreach (ImageViewItem imageViewItem in ExamItemCollectionView)
                 {
-                    currentIndex++;
                     if (imageViewItem.ImageID.Trim() == targetImageid)
                     {
                         break;
                     }
+                    currentIndex++;
                 }
             }
 
@@ -826,7 +827,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                         {
                             { "LayoutType", args.ParamValue},
                             { "ItemList",allItemCollection},
-                            { "CurrentItem",ExamItemCollectionView.GetItemAt(ExamItemCollectionViewIndex) }
+                            { "CurrentItem",ExamItemCollectionViewIndex >= 0 ? ExamItemCollectionView.GetItemAt(ExamItemCollectionViewIndex) : null }
                         };
 
                     _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("LayoutTypeChanged", paraDic, "ImageListVM-MainControlPanelVM"));
@@ -834,14 +835,14 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                 else if (args.ParamName == "SelectedImageChanged")
                 {
                     string forceChangedPrimarySopUID = args.ParamValue.ToString();
-                    int index = -1;
+                    int index = 0;
                     foreach (ImageViewItem item in ExamItemCollectionView)
                     {
-                        index++;
                         if (item.AcquisitionView.PrimarySopUID == forceChangedPrimarySopUID)
                         {
                             break;
                         }
+                        index++;
                     }
 
                     if (index < ExamItemCollectionView.Count)
@@ -863,14 +864,14 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                 else if (args.ParamName == "LayoutChangeAndReProcess")
                 {
                     string forceChangedPrimarySopUID = args.ParamValue.ToString();
-                    int index = -1;
+                    int index = 0;
                     foreach (ImageViewItem item in ExamItemCollectionView)
                     {
-                        index++;
                         if (item.AcquisitionView.PrimarySopUID == forceChangedPrimarySopUID)
                         {
                             break;
                         }
+                        index++;
                     }
 
                     if (index < ExamItemCollectionView.Count)
