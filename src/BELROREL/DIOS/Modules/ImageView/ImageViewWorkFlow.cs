@@ -282,7 +282,7 @@ namespace BELROREL.DIOS.Modules.ImageView
         /// </summary>
         private void BeforeNavigateToOthers()
         {
-            _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("LeaveImageView", _imageListViewModel.ExamItemCollectionView != null ? _imageListViewModel.ExamItemCollectionView.GetItemAt(_imageListViewModel.ExamItemCollectionViewIndex) : null, "ImageViewWF-MainControlPanelVM"));
+            _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("LeaveImageView", _imageListViewModel.ExamItemCollectionView != null && _imageListViewModel.ExamItemCollectionViewIndex != -1 ? _imageListViewModel.ExamItemCollectionView.GetItemAt(_imageListViewModel.ExamItemCollectionViewIndex) : null, "ImageViewWF-MainControlPanelVM"));
             // ExamItemCollection must be non-null here. Reselection happens only when no item has
             // a null ExposeStatus.
             var selectItem = _imageListViewModel.ExamItemCollection.FirstOrDefault(itemexam => itemexam.ExposeStatus == null);
@@ -481,8 +481,9 @@ namespace BELROREL.DIOS.Modules.ImageView
         private List<BELROREL.RAD.Infrastructure.Model.WorkImage> GetWorkFlowArgImages()
         {
             List<BELROREL.RAD.Infrastructure.Model.WorkImage> argsImages = new List<BELROREL.RAD.Infrastructure.Model.WorkImage>();
-            // Runs one GetImages query per work, filtered by that work's StudyID.
-            foreach (var itemWork in this._imageListViewModel.Works)
+            // Runs one GetImages query per study, filtered by its StudyID, and pairs its images
+            // with the first work of that study.
+            foreach (var itemWork in this._imageListViewModel.Works.GroupBy(work => work.StudyID).Select(group => group.First()))
             {
                 BELROREL.DIOS.Infrastructure.Model.Communication.Criteria c = new BELROREL.DIOS.Infrastructure.Model.Communication.Criteria()
                 {
