@@ -105,18 +105,18 @@ namespace BELROREL.DIOS.Modules.ImageView.MainView
             List<Work> works = new List<Work>();
             if (studyidlist != null && studyidlist.Count > 0)
             {
-                try
+                foreach (var studyid in studyidlist)
                 {
-                    foreach (var studyid in studyidlist)
+                    try
                     {
-                        // Loads one study at a time; an exception on any study stops the loop and
-                        // returns only the works loaded before it, with no log.
+                        // Loads one study at a time; a study that throws is logged and left out,
+                        // and the studies after it are still loaded.
                         works.AddRange(_studyManager.LoadWork(new List<string>() { studyid }));
                     }
-                }
-                catch (Exception)
-                {
-
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex.Message, ex);
+                    }
                 }
             }
             return works;
