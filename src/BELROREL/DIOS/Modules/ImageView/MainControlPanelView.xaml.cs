@@ -61,10 +61,12 @@ namespace BELROREL.DIOS.Modules.ImageView
         void ControlPanelView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The sender is assumed to be the ObservableObject<object> from GetObservableContext.
-            // Any other sender makes observable null and the next line throws.
+            // Any other sender makes observable null and the next line throws. A context cleared
+            // to null leaves the attached control as it is.
             ObservableObject<object> observable = sender as ObservableObject<object>;
             object c = observable.Value;
-            _controlPanelViewModel.AttachImageControl(c.ToString());
+            if (c != null)
+                _controlPanelViewModel.AttachImageControl(c.ToString());
         }
 
         /// <summary>
