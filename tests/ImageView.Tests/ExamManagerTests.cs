@@ -64,7 +64,7 @@ namespace ImageView.Tests
             Assert.Equal("1.1.1.1", acquisitionView.PrimarySopUID);
             Assert.Equal(Path.Combine(_folder.Path, "Images", "1.1.1.1.ecm"), acquisitionView.AcquiredImageFile);
             Assert.Equal(7, acquisitionView.WorkStationID);
-            Assert.True(acquisitionView.IsAcquired);
+            Assert.False(acquisitionView.IsAcquired);
             Assert.Same(acquisitionView, _examManager.GetAcquisitionView("1.1.1"));
             Assert.Null(_examManager.GetAcquisitionView("9.9.9"));
         }

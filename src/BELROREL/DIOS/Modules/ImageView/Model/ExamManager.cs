@@ -137,7 +137,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
                 ProcedureViewId = view.ViewID,
                 AcquisitionObjectType = study.PatientType,
                 WorkStationID = acquisitionContext.WorkStationID,
-                IsAcquired = (view.ExposeStatus == ExposeStatus.NOTEXPOSE.ToString())
+                IsAcquired = (view.ExposeStatus == "EXPOSED")
             };
             _acquisitionViewTable.Add(acquisitionView);
             return acquisitionView;
@@ -180,11 +180,14 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
         }
 
         /// <summary>
-        /// Reads the work, changes only its status string, then writes the whole record back.
+        /// Reads the work, changes only its status string, then writes the whole record back. A
+        /// study ID with no work changes nothing.
         /// </summary>
         public void UpdateWorkStatus(string studyID, StudyStatus studyStatus)
         {
             Work work = GetWork(studyID);
+            if (work == null)
+                return;
             work.StudyStatus = studyStatus.ToString();
             UpdateWork(work);
         }
