@@ -229,21 +229,20 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         }
         public bool IsAcquisitionProcess
         {
-            // Acquisition mode is only reported, and only stored, when the user holds the
-            // RejectImage privilege.
+            // Acquisition mode is stored as given, and reported to the view (Accept, Reasons)
+            // only when the user holds the RejectImage privilege.
             get { return _imageControlManager.ImageViewContext.IsAcquisitionProcess && this._rejectImagePrivilege; }
             set
             {
-                _imageControlManager.ImageViewContext.IsAcquisitionProcess = value && this._rejectImagePrivilege;
+                _imageControlManager.ImageViewContext.IsAcquisitionProcess = value;
                 RaisePropertyChanged("IsAcquisitionProcess");
                 RaisePropertyChanged("IsImageView");
             }
         }
         public bool IsImageView
         {
-            // Reads the context directly, without the privilege gate, so it is not always the
-            // inverse of IsAcquisitionProcess.
-            get { return !_imageControlManager.ImageViewContext.IsAcquisitionProcess; }
+            // The inverse of IsAcquisitionProcess, so Save shows wherever Accept does not.
+            get { return !IsAcquisitionProcess; }
             set
             {
                 RaisePropertyChanged("IsImageView");
@@ -1006,6 +1005,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             if (image == null)
                 return;
             image.Save(filename);
+            image.Dispose();
             MarkItem temMarkItem = new MarkItem();
             temMarkItem.MarkName = text;
             temMarkItem.MenuImageFileName = returnpath + markimagename;
@@ -1018,8 +1018,8 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             if (string.IsNullOrEmpty(text))
                 return null;
             BELROREL.IDX.Controlers.Marks.Config.MarkItem markitemtemp = new BELROREL.IDX.Controlers.Marks.Config.MarkItem();
-            Font font = new System.Drawing.Font("", 50);
-            return markitemtemp.CreateDefaultMarkItem(text, font);
+            using (Font font = new System.Drawing.Font("", 50))
+                return markitemtemp.CreateDefaultMarkItem(text, font);
         }
         #endregion
         private void SetImageCheckboxButtonSelectStatus(string currentButton)
@@ -1164,7 +1164,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                             isCurrentWorkFlow = _workFlowManager.IsCurrentWorkFlow("Process");
                             if (isCurrentWorkFlow)
                             {
-                                if (IsAcquisitionProcess)
+                                if (_imageControlManager.ImageViewContext.IsAcquisitionProcess)
                                 {
                                     if (_recImgLoadCompletedTimes >= 2)
                                     {
@@ -1511,7 +1511,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                             {
                                 AttachedImageControl.Clear();
                                 _logger.Info("OnLayoutTypeChanged(param)|NxN To 1x1:AttachedImageControl.Clear();");
-                                LoadImageReprocessOrView(ImageLoadMode.OnlyView, itemList);
+                                LoadImageReprocessOrView(ImageLoadMode.OnlyView, itemList.Where(eachItem => eachItem.ExposeStatus == "EXPOSED").ToList());
                                 _logger.Info("Load imcComposition.Call[Change Layout To " + layoutType + ",NxN To MxM]");
                                 dontOperateWhenLayoutChanged = true;
                                 AttachedImageControl.SetImageLayout(layoutType);
@@ -1924,9 +1924,8 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         }
         private void LoadOnlyViewImage(ImageViewItem targetexam)
         {
-            // This assumes AcquiredImageFile is non-null. Reached from the reprocess branch, a
-            // null file or null targetexam throws here.
-            string acquiredImageFile = targetexam.AcquisitionView.AcquiredImageFile.Trim();
+            // Reached from the reprocess branch, a null targetexam or a null file gives CanNotLoad.
+            string acquiredImageFile = (targetexam?.AcquisitionView.AcquiredImageFile ?? "").Trim();
             string targetDCMImage = acquiredImageFile.Replace(".ecm", ".dcm");
             if (File.Exists(targetDCMImage))
             {
@@ -1949,7 +1948,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                 string filetext = "";
                 foreach (var item in targetlist)
                 {
-                    string acquiredImageFile = item.AcquisitionView.AcquiredImageFile.Trim();
+                    string acquiredImageFile = (item.AcquisitionView.AcquiredImageFile ?? "").Trim();
                     string targetdcmimagefile = acquiredImageFile.Replace(".ecm", ".dcm");
                     if (File.Exists(targetdcmimagefile))
                     {
@@ -2069,7 +2068,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                     _logger.Info(string.Format("AcceptOrSaveImage(image,operatetype,autoaccept):acquisitionMode={0},IsAcquisitionProcess:{1}", acquisitionMode, IsAcquisitionProcess));
                     // Tomosynthesis reconstruction starts only on the first accept during
                     // acquisition, not when an image is reprocessed or reviewed.
-                    if (acquisitionMode == BELROREL.DIOS.Api.Devices.AcquisitionMode.TOMO.ToString() && IsAcquisitionProcess)
+                    if (acquisitionMode == BELROREL.DIOS.Api.Devices.AcquisitionMode.TOMO.ToString() && _imageControlManager.ImageViewContext.IsAcquisitionProcess)
                     {
                         _processService.StartTOMOReconstructionAsync(image.PrimarySopUID);
                         _logger.Info("AcceptOrSaveImage(image,operatetype,autoaccept):StartTOMOReconstructionAsync(" + image.PrimarySopUID + ") Completed");
