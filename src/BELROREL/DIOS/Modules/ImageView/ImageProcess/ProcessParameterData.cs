@@ -266,10 +266,6 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                 RaisePropertyChanged("Max");
             }
         }
-        /// <summary>
-        /// This setter raises no PropertyChanged, unlike the other members. A binding sees a new
-        /// Value only when the view reads it again.
-        /// </summary>
         private double _value;
         public double Value
         {
@@ -277,6 +273,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
             set
             {
                 _value = value;
+                RaisePropertyChanged("Value");
             }
         }
     }
@@ -344,6 +341,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
             set
             {
                 _value = value;
+                RaisePropertyChanged("Value");
             }
         }
     }
@@ -407,6 +405,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
             set
             {
                 _value = value;
+                RaisePropertyChanged("Value");
             }
         }
     }
@@ -470,6 +469,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
             set
             {
                 _value = value;
+                RaisePropertyChanged("Value");
             }
         }
     }
@@ -533,6 +533,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
             set
             {
                 _value = value;
+                RaisePropertyChanged("Value");
             }
         }
     }
