@@ -1448,13 +1448,13 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                 {
                     _logger.Info("void OnLayoutTypeChanged(object param):Current Layout is 1x1");
 
-                    if (currentItem.ImageStatus != null && currentItem.ImageStatus == "ACCEPT")
+                    if (currentItem?.ImageStatus != null && currentItem.ImageStatus == "ACCEPT")
                     {
                         AcceptOrSaveImage(currentItem.View.Images.FirstOrDefault(), ImageSaveType.ImageSave);
                     }
                     else
                     {
-                        AcceptOrSaveImage(currentItem.View.Images.FirstOrDefault(), ImageSaveType.ImageAccept);
+                        AcceptOrSaveImage(currentItem?.View.Images.FirstOrDefault(), ImageSaveType.ImageAccept);
                     }
 
 
@@ -1483,8 +1483,8 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                             _logger.Info("Load imcComposition.Call[Change Layout To " + layoutType + ",1x1 To NxN]");
                             // Reselects the item the user came from so that the grid keeps focus
                             // on it.
-                            AttachedImageControl.SetSelectedSOPInstanceUID(currentItem.AcquisitionView.PrimarySopUID);
-                            _logger.Info("OnLayoutTypeChanged(param):SetSelectedSOPInstanceUID Completed,PrimarySopUID=" + currentItem.AcquisitionView.PrimarySopUID);
+                            AttachedImageControl.SetSelectedSOPInstanceUID(currentItem?.AcquisitionView.PrimarySopUID);
+                            _logger.Info("OnLayoutTypeChanged(param):SetSelectedSOPInstanceUID Completed,PrimarySopUID=" + currentItem?.AcquisitionView.PrimarySopUID);
                             ButtonDisabledInMultigrid = false;
                         }));
                     });
@@ -1528,7 +1528,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                 _logger.Info("void OnLayoutTypeChanged(object param):Change To 1x1 Start");
                 // Stitch results have no acquired raw file to reprocess, so they are only
                 // displayed.
-                if (!string.IsNullOrEmpty(currentItem.View.ViewDescription) && currentItem.View.ViewDescription.Trim().StartsWith("Stitch_"))
+                if (!string.IsNullOrEmpty(currentItem?.View.ViewDescription) && currentItem.View.ViewDescription.Trim().StartsWith("Stitch_"))
                 {
                     AttachedImageControl.Clear();
                     _logger.Info("OnLayoutTypeChanged(param)|To 1x1|Stitch Result Image:AttachedImageControl.Clear();");
@@ -1544,7 +1544,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                         _eventAggregator.GetEvent<TipsPanelVisibilityEvent>().Publish(new TipsPanelVisibilityEventArgs(Visibility.Visible, ""));
                     }
                     //ReProcess最后一个影像
-                    string reprocessImagePrimarySopUID = currentItem.AcquisitionView.PrimarySopUID;
+                    string reprocessImagePrimarySopUID = currentItem?.AcquisitionView.PrimarySopUID ?? "";
                     AttachedImageControl.Clear();
                     _logger.Info("OnLayoutTypeChanged(param)|To 1x1|Ordinary Image:AttachedImageControl.Clear();");
                     AttachedImageControl.SetImageLayout(layoutType);
