@@ -52,7 +52,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
         /// <summary>
         /// 是否可用
         /// </summary>
-        private bool _isEnabled;
+        private bool _isEnabled = true;
 
         /// <summary>
         /// 是否选中状态
@@ -663,9 +663,9 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
         {
             get
             {
-                // Enabled only for READYFORROOM or UNFINISHED studies; the value stored by the
-                // setter is never read back by the getter.
-                return (Work.StudyType == StudyType.READYFORROOM.ToString()) || (Work.StudyType == StudyType.UNFINISHED.ToString());
+                // Enabled only for READYFORROOM or UNFINISHED studies, and only while the setter
+                // has not turned it off.
+                return _isEnabled && ((Work.StudyType == StudyType.READYFORROOM.ToString()) || (Work.StudyType == StudyType.UNFINISHED.ToString()));
             }
             set
             {
