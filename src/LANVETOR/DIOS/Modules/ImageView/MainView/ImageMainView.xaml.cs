@@ -17,6 +17,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.MainView
         private readonly log4net.ILog _logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private ImageMainViewModel _imageMainViewModel;
         IEventAggregator _eventAggregator;
+        private int _tipsPanelEventCount;
 
         public ImageMainView(ImageMainViewModel imageMainViewModel, IEventAggregator eventAggregator)
         {
@@ -34,7 +35,9 @@ namespace LANVETOR.DIOS.Modules.ImageView.MainView
         {
             _logger.Info("OnTipsPanelVisibilityChanged(args):Start");
             // The handler can be called on any thread. The new thread only queues the change, so
-            // the publisher is never blocked waiting for the UI.
+            // the publisher is never blocked waiting for the UI. Only the latest event is applied,
+            // whichever order the threads queue their changes in.
+            int eventNumber = Interlocked.Increment(ref _tipsPanelEventCount);
             Thread thread = new Thread(() =>
             {
                
@@ -42,6 +45,10 @@ namespace LANVETOR.DIOS.Modules.ImageView.MainView
                 // through this view's dispatcher.
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (eventNumber != _tipsPanelEventCount)
+                    {
+                        return;
+                    }
                     //Default
                     this.gridTpis.Visibility = Visibility.Collapsed;
                     // Both panels are hidden first, so at most one hint panel shows after each
