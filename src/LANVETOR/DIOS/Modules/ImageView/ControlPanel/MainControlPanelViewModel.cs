@@ -2065,7 +2065,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                             }
                         }
                     }
-                    _logger.Info(string.Format("AcceptOrSaveImage(image,operatetype,autoaccept):acquisitionMode={0},IsAcquisitionProcess:{1}", acquisitionMode, IsAcquisitionProcess));
+                    _logger.Info(string.Format("AcceptOrSaveImage(image,operatetype,autoaccept):acquisitionMode={0},IsAcquisitionProcess:{1}", acquisitionMode, _imageControlManager.ImageViewContext.IsAcquisitionProcess));
                     // Tomosynthesis reconstruction starts only on the first accept during
                     // acquisition, not when an image is reprocessed or reviewed.
                     if (acquisitionMode == BELROREL.DIOS.Api.Devices.AcquisitionMode.TOMO.ToString() && _imageControlManager.ImageViewContext.IsAcquisitionProcess)
