@@ -191,9 +191,9 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                                         this.allowListItemChanged = false;
                                         this.permitExecutionSelecteChanged = false;
 
-                                        int test = ExamItemCollectionViewIndex;
+                                        int index = ExamItemCollectionViewIndex;
                                         ExamItemCollectionViewIndex = -1;
-                                        ExamItemCollectionViewIndex = test;
+                                        ExamItemCollectionViewIndex = index;
 
                                         // The flags are restored only if they still differ after
                                         // the reset. The else path in the setter sets
@@ -412,7 +412,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
         private string GetCurrentlyImageID()
         {
             string currentImageid = "";
-            bool needsendsingkey = false;
+            bool isPostProc = false;
             #region Get Currently Image ID
             try
             {
@@ -429,7 +429,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
             // In PostProc the requested image is kept as it is, and the fall-back to the first
             // accepted image below is skipped.
             if (radSubsystem.SequenceState == SequenceState.PostProc) {
-                needsendsingkey = true;
+                isPostProc = true;
             }
 
             // After returning from a saved stitch, the last item in sorted order that has an
@@ -449,7 +449,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
             }
             else
             {
-                if (!needsendsingkey)
+                if (!isPostProc)
                 {
                     try
                     {
@@ -644,7 +644,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
                 #endregion
 
             }
-            string iconPath = ConfigurationManager.AppSettings["Theme"];
+            string theme = ConfigurationManager.AppSettings["Theme"];
             string viewIconName;
             if (string.IsNullOrEmpty(imageViewItem.ViewIconName))
             {
@@ -664,12 +664,12 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageList
             }
             else
             {
-                string processingIconPath = AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + iconPath + @"\" + viewIconName;
+                string processingIconPath = AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + theme + @"\" + viewIconName;
                 // A missing theme icon falls back to the theme's NoImage picture, so unexposed
                 // items always get a path.
                 if (!File.Exists(processingIconPath))
                 {
-                    processingIconPath = AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + iconPath + @"\Image\Position\NoImage.png";
+                    processingIconPath = AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + theme + @"\Image\Position\NoImage.png";
                 }
                 imageViewItem.ImagePath = processingIconPath;
             }

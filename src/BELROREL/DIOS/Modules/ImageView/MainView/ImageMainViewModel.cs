@@ -328,39 +328,37 @@ namespace BELROREL.DIOS.Modules.ImageView.MainView
                         printExamItems.Add(item);
 
                     // A study with any unexposed view is treated as not finished; once listed in
-                    // queueCompleted it is never put back into queueInProgress, whatever the item
+                    // queueInProgress it is never put back into queueCompleted, whatever the item
                     // order.
-                    if (!queueCompleted.Contains(studyID))
+                    if (!queueInProgress.Contains(studyID))
                     {
-                        queueInProgress.Add(studyID);
+                        queueCompleted.Add(studyID);
                     }
                 }
                 else //停留状态
                 {
-                    // Despite the name, queueCompleted holds studies with at least one unexposed
-                    // view, and queueInProgress holds studies whose every view is exposed.
-                    queueInProgress.Remove(studyID);
-                    queueCompleted.Add(studyID);
+                    queueCompleted.Remove(studyID);
+                    queueInProgress.Add(studyID);
                 }
             }
 
-            _logger.Debug("queueInProgress=" + queueCompleted.ToString());
-            _logger.Debug("queueCompleted=" + queueInProgress.ToString());
+            _logger.Debug("queueInProgress=" + queueInProgress.ToString());
+            _logger.Debug("queueCompleted=" + queueCompleted.ToString());
 
             // Suspending passes the studies with unexposed views to Suspend, which sets them in
             // progress or suspended; finishing marks those same studies completed.
             if (isSuspended)
             {
                 //获得Study 实体
-                this.Suspend(Works, queueCompleted);
+                this.Suspend(Works, queueInProgress);
             }
             else
             {
-                this.Finish(printExamItems, Works, queueCompleted);
+                this.Finish(printExamItems, Works, queueInProgress);
             }
 
             // Studies with every view exposed are marked completed in both cases.
-            this.CompleteWorkChangeStatus(Works, queueInProgress);
+            this.CompleteWorkChangeStatus(Works, queueCompleted);
             if (archiveExamItems.Count > 0)
             {
                 // Archiving runs off the calling thread; the first failure is logged and stops

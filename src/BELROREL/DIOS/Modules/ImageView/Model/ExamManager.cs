@@ -151,8 +151,8 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
         }
         public string GetECMImageFile(Image image)
         {
-            PPACSInfo _pPACSInfo = _ppacsService.GetPPacsInfo();// 获取PPACS Server的相关信息
-            return Path.Combine(_pPACSInfo.ImageFolder, image.PrimarySopUID + ".ecm");
+            PPACSInfo ppacsInfo = _ppacsService.GetPPacsInfo();// 获取PPACS Server的相关信息
+            return Path.Combine(ppacsInfo.ImageFolder, image.PrimarySopUID + ".ecm");
         }
 
         /// <summary>
