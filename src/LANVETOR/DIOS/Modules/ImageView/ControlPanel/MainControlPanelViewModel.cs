@@ -58,12 +58,8 @@ using BELROREL.RAD.Modules.Common.LifeEvent;
 using System.Threading.Tasks;
 using BELROREL.DIOS.Infrastructure.Model.Communication;
 using BELROREL.RAD.Infrastructure.Communication;
-using BELROREL.RAD.Modules.Stitch.Interface.ViewModel;
-using IDX.Controls.ImageView;
 using BELROREL.DIOS.Modules.ImageView.Interface.Events;
-using Newtonsoft.Json.Linq;
 using BELROREL.DIOS.Api.Modality;
-using BELROREL.DIOS.Api.Modality.DICOM;
 
 namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
 {
@@ -104,7 +100,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         private DateTime _hideTipsTime = DateTime.Now;
         private int intervalTimeForTips = 2500;
         private DateTime _layoutTo1x1Time = DateTime.Now;
-        private int intervalTimeFor11x1Layout = 2000;
+        private int intervalTimeFor1x1Layout = 2000;
         private int _recImgLoadCompletedTimes = 0;
         bool isCurrentWorkFlow = true;
         private string _imgLoadedArgValue = "";
@@ -538,14 +534,14 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         }
         public ICommand SetLayoutCommand { get; private set; }
         /// <summary>
-        /// Repeated requests for 1x1 within intervalTimeFor11x1Layout (2000 ms) are dropped.
+        /// Repeated requests for 1x1 within intervalTimeFor1x1Layout (2000 ms) are dropped.
         /// Example: a request at t=0 runs and one at t=1500 ms is ignored.
         /// </summary>
         void OnSetLayout(object arg)
         {
             if (arg.ToString() == "STANDARD\\1,1")
             {
-                if (DateTime.Now.Subtract(_layoutTo1x1Time).TotalMilliseconds < intervalTimeFor11x1Layout)
+                if (DateTime.Now.Subtract(_layoutTo1x1Time).TotalMilliseconds < intervalTimeFor1x1Layout)
                 {
                     return;
                 }
@@ -815,8 +811,8 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             {
                 // Any missing or invalid setting is swallowed, so _isShutterFitWindow keeps its
                 // previous value.
-                var ppacsimgfolder = ConfigurationManager.AppSettings["Process_ImgProcCtrlShutterFitWindow"].Trim();
-                _isShutterFitWindow = Convert.ToBoolean(ppacsimgfolder);
+                var shutterFitWindow = ConfigurationManager.AppSettings["Process_ImgProcCtrlShutterFitWindow"].Trim();
+                _isShutterFitWindow = Convert.ToBoolean(shutterFitWindow);
             }
             catch (Exception) { }
             _logger.Info("void Load(args) Completed");
@@ -842,7 +838,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             {
                 RejectReason reasonTemp = new RejectReason();
                 reasonTemp.ReasonID = Convert.ToInt32(eachItemNode.Attributes["ReasonID"].Value);
-                reasonTemp.ReasonText = Convert.ToString(eachItemNode.Attributes["ReasonText"].Value);
+                reasonTemp.ReasonText = eachItemNode.Attributes["ReasonText"].Value;
                 RejectReasons.Add(reasonTemp);
             }
         }
@@ -1320,7 +1316,7 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             string targetItemExposeStatus = changeinfo["TargetItemExposeStatus"];
             string targetPrimarySopUID = changeinfo["TargetPrimarySopUID"];
             var tembuttondisable = ButtonDisabledInMultigrid;
-            var isNotNeedLoad = false;
+            var needReload = false;
             _logger.Info("OnListItemSelectedChanged(param):previousItemImageStatus=" + previousItemImageStatus + ",previousPrimarySopUID=" + previousPrimarySopUID
                 + ",targetItemExposeStatus=" + targetItemExposeStatus + ",targetPrimarySopUID=" + targetPrimarySopUID+",ButtonDisabledInMultigrid="+ ButtonDisabledInMultigrid.ToString());
             // In 1x1 the previous image is persisted before switching: an accepted non-stitch
@@ -1374,17 +1370,16 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                         ButtonDisabledInMultigrid = true;
                         _logger.Info("Load ReprocessImage[PrimarySopUID=" + AllItemList[0].PrimarySopUID + ",Selected Image EXPOSED,Not Stitch Result Image]");
                     }
-                    isNotNeedLoad = true;
+                    needReload = true;
                 }
                 else
                 {
                     _logger.Info("OnListItemSelectedChanged(param):Selected View Not Exposed");
                     ButtonDisabledInMultigrid = true;
-                    isNotNeedLoad = false;
+                    needReload = false;
                 }
-                // Despite the name, true here means an exposed item was loaded and the list must
-                // be reloaded to show its new status.
-                if (isNotNeedLoad)
+                // An exposed item was loaded, so the list is reloaded to show its new status.
+                if (needReload)
                 {
                     _logger.Info("OnListItemSelectedChanged(param):Need To Reload");
                     _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("ReLoadList", null, "ImageListVM-MainControlPanelVM"));
@@ -1615,26 +1610,26 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
         {
             _logger.Info("OnExport() Start");
 
-            var woks = GetWorkImageEntities();
+            var workImages = GetWorkImageEntities();
 
             //Publish Exporter Event
-            var list1 = woks.Select(item => item.Work.StudyID).Distinct().ToList();
+            var studyIDs = workImages.Select(item => item.Work.StudyID).Distinct().ToList();
             // Only presentation images are exported. Each .dcm is paired with its .ecm name for
             // the second list; names without ".dcm" are added twice unchanged.
-            var list2 = woks.Where(item => item.Image.ImageType == ImageType.PresentationImage.ToString())
+            var dicomFiles = workImages.Where(item => item.Image.ImageType == ImageType.PresentationImage.ToString())
                                  .Select(item => item.Image.ImageFileName).Distinct().ToList();
 
-            List<string> newlist2 = new List<string>();
-            foreach (var item in list2)
+            List<string> exportFiles = new List<string>();
+            foreach (var item in dicomFiles)
             {
-                newlist2.Add(item);
-                newlist2.Add(item.Replace(".dcm", ".ecm"));
+                exportFiles.Add(item);
+                exportFiles.Add(item.Replace(".dcm", ".ecm"));
             }
 
-            _eventAggregator.GetEvent<ShowExporterEvent>().Publish(new ShowExporterEventArgs(list2, newlist2));
+            _eventAggregator.GetEvent<ShowExporterEvent>().Publish(new ShowExporterEventArgs(dicomFiles, exportFiles));
 
             var imageEvent = _eventAggregator.GetEvent<ImageEvent>();
-            foreach (var work in woks)
+            foreach (var work in workImages)
             {
                 if (imageEvent != null)
                 {
@@ -1658,15 +1653,15 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
                    _localizationConfig["Common.MsgBox.Caption.Information"], MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            var woks = GetWorkImageEntities();
-            if (woks.Count == 0)
+            var workImages = GetWorkImageEntities();
+            if (workImages.Count == 0)
             {
                 UserMessageBox.Show(_localizationConfig["Worklist.MsgBox.Exception.SelectedWorkNoImage"],
                    _localizationConfig["Common.MsgBox.Caption.Information"], MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            _sendViewModel.WorkImages = woks;
+            _sendViewModel.WorkImages = workImages;
             _eventAggregator.GetEvent<ArchiveImagesEvent>().Publish(EventArgs.Empty);
         }
         #endregion
