@@ -222,11 +222,11 @@ namespace BELROREL.DIOS.Modules.ImageView
                 args.Cancel = true;
                 return;
             }
-            ImageViewContext _imageViewContext = new ImageViewContext();
-            _imageViewContext.IsAcquisitionProcess = !_processWorkFlowArgs.IsReprocess;
+            ImageViewContext imageViewContext = new ImageViewContext();
+            imageViewContext.IsAcquisitionProcess = !_processWorkFlowArgs.IsReprocess;
             // The context must be set before the list loads, so the list sees whether this is an
             // acquisition or a reprocess.
-            _imageControlManager.SetImageViewContext(_imageViewContext);
+            _imageControlManager.SetImageViewContext(imageViewContext);
             _imageListViewModel.Load(_processWorkFlowArgs);
             // For stitch-type args the regions are not navigated and keep their current views. The
             // control panel is still loaded.
@@ -234,7 +234,7 @@ namespace BELROREL.DIOS.Modules.ImageView
             {
                 // Dispatcher.Invoke blocks until the UI thread has requested all three
                 // navigations, so the control panel loads only after that.
-                System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     var uri = new Uri(_viewConfigManager["ImageView"]["ImageMainView"], UriKind.RelativeOrAbsolute);
                     _regionManager.RequestNavigate("ShellView_MainContentRegion", uri);
@@ -243,7 +243,7 @@ namespace BELROREL.DIOS.Modules.ImageView
                     _regionManager.RequestNavigate("ImageControl_MainControlPanel", controlUri);
                     var ListUri = new Uri(_viewConfigManager["ImageView"]["ImageViewList"], UriKind.RelativeOrAbsolute);
                     _regionManager.RequestNavigate("ImageView_ImageList", ListUri);
-                }));
+                });
             }
             _mainControlPanelViewModel.Load(_processWorkFlowArgs);
 

@@ -73,7 +73,7 @@ namespace BELROREL.DIOS.Modules.ImageView.AddAnnotation
             if (this.cbCustomizedText.SelectedIndex != -1)
             {
                 var content = this.cbCustomizedText.SelectedItem.ToString();
-                (this.DataContext as IAddAnnotationViewModel).Annotation = Convert.ToString(content);
+                (this.DataContext as IAddAnnotationViewModel).Annotation = content;
                 (this.DataContext as IAddAnnotationViewModel).TriggerAddAnnotationEvent();
             }
 

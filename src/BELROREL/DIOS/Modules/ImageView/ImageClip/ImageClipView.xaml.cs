@@ -140,7 +140,7 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageClip
         {
             // Exact match after trimming: "ImageClipView " matches, "imageclipview" does not. A
             // null ViewName throws.
-            if (args.ViewName.ToString().Trim() == "ImageClipView") // 影像裁切ImageClipView
+            if (args.ViewName.Trim() == "ImageClipView") // 影像裁切ImageClipView
             {
                 // The control is fetched once and reused for every later load message.
                 if (this._viewControl == null)

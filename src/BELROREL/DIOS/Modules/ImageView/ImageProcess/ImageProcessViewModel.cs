@@ -485,18 +485,18 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
         /// gives (0.8 - 0.5) * 10 = 3. The result is rounded to the nearest step, so float error
         /// (2.9999) still gives 3.
         /// </summary>
-        private int ConvertToInt(float am, int ParamType)
+        private int ConvertToInt(float value, int paramType)
         {
-            switch (ParamType)
+            switch (paramType)
             {
                 case 0:
-                    return (int)Math.Round((am - 0.5) * 10);
+                    return (int)Math.Round((value - 0.5) * 10);
                 case 1:
-                    return (int)Math.Round((am - 1) / 0.15);
+                    return (int)Math.Round((value - 1) / 0.15);
                 case 2:
-                    return (int)Math.Round((am - 1) / 0.2);
+                    return (int)Math.Round((value - 1) / 0.2);
                 case 3:
-                    return (int)Math.Round((am - 0.1) * 10) + 1;
+                    return (int)Math.Round((value - 0.1) * 10) + 1;
                 default:
                     return 0;
             }
@@ -613,13 +613,13 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                     break;
                 case "Reset":
                     //返回图像默认处理值（重置）
-                    Hashtable table1 = JsonConvert.DeserializeObject<Hashtable>(_defaultSetting);
-                    if (table1 != null)
+                    Hashtable table = JsonConvert.DeserializeObject<Hashtable>(_defaultSetting);
+                    if (table != null)
                     {
                         // The engine is fed the untransformed keys directly. The view model is
                         // then rebuilt with __Number__ keys, but the Item, WW and WL display
                         // values are not reset.
-                        _viewControl.Process(table1);
+                        _viewControl.Process(table);
 
                         string jsonstring = ChangeJsonString(_defaultSetting, TransformMode.ForJsonToObject);
                         this.ProcessParameterData = JsonConvert.DeserializeObject<ProcessParameterData>(jsonstring);
@@ -658,8 +658,8 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
 
         private void OnReceivedMessageCommand(Events.NotifyLoadEventArgs args)
         {
-            // ViewName is compared after ToString and Trim, so it must not be null.
-            if (args.ViewName.ToString().Trim() == "ProcessMainPanelView")
+            // ViewName is compared after Trim, so it must not be null.
+            if (args.ViewName.Trim() == "ProcessMainPanelView")
             {
                 ImageProcessPanelVisibility = Visibility.Visible;
                 AdvanceProcessPanelVisibility = Visibility.Collapsed;
@@ -714,8 +714,8 @@ namespace BELROREL.DIOS.Modules.ImageView.ImageProcess
                 //获取协议配置
                 List<BELROREL.DIOS.Modality.ProtocolService.Model.Resources.Protocol.AcqModeProcessingTemplate> lib = _templateService.GetProcedureViewProcessingTemplates(procedureViewId, acqMode);
 
-                // Fills the backing field directly, so there is no change notification until line
-                // 731 assigns it.
+                // Fills the backing field directly, so there is no change notification until
+                // AlgorithmCollection is assigned below.
                 _algorithmCollection = new List<string>();
                 _recordAlgorithmStyle = new List<AlgorithmStyle>();
                 _recordCurveType = new List<CurveType>();
