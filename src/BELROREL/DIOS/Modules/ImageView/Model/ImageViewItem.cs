@@ -212,7 +212,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
                         tmpBitMapImage.EndInit();
                         Image = tmpBitMapImage;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -450,10 +450,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
             }
             set
             {
-                // Both sides of this test are the same check, so one unchanged value skips the
-                // update and the change notices.
-                if ((_viewAcquisitionContext.MAS != value
-                            && (_viewAcquisitionContext.MAS != value)))
+                if (_viewAcquisitionContext.MAS != value)
                 {
                     _viewAcquisitionContext.MAS = value;
                     RaisePropertyChanged("MAS");
@@ -918,14 +915,14 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
             // dropped; mA, mS and mAs keep theirs.
             APR apr = new APR
             {
-                AECDensity = (float)(int)_viewAcquisitionContext.AECDensity,
+                AECDensity = (int)_viewAcquisitionContext.AECDensity,
                 AECField = this.AECChamberField,
                 AECFilm = _viewAcquisitionContext.AECFilm,
-                Focus = (int)this.FocalSpot,
+                Focus = this.FocalSpot,
                 KVP = (int)this.KV,
                 mA = this.MA,
                 mS = this.MS,
-                mAs = (float)this.MAS,
+                mAs = this.MAS,
                 ExposureMode = this.ExposureMode,
                 WorkstationID = this.WorkStationID,
             };
