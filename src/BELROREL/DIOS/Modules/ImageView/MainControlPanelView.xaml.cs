@@ -36,8 +36,7 @@ namespace BELROREL.DIOS.Modules.ImageView
             this._eventAggregator = eventAggregator;
 
             // Each change of the region context passes its value, as a string, to
-            // AttachImageControl. The value is never checked for null, so a null context throws in
-            // the handler.
+            // AttachImageControl.
             RegionContext.GetObservableContext(this).PropertyChanged += new PropertyChangedEventHandler(ControlPanelView_PropertyChanged);
             this.Loaded += new RoutedEventHandler(OnLoaded);
         }
