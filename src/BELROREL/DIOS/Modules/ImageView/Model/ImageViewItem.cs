@@ -116,11 +116,7 @@ namespace BELROREL.DIOS.Modules.ImageView.Model
             }
         }
 
-        /// <summary>
-        /// The backing store is an auto-property, so the change check below compares references,
-        /// not contents.
-        /// </summary>
-        private AcquisitionView _acquisitionView { get; set; }
+        private AcquisitionView _acquisitionView;
 
         public AcquisitionView AcquisitionView
         {
