@@ -63,9 +63,9 @@ namespace BELROREL.DIOS.Modules.ImageView
             // Any other sender makes observable null and the next line throws. A context cleared
             // to null leaves the attached control as it is.
             ObservableObject<object> observable = sender as ObservableObject<object>;
-            object c = observable.Value;
-            if (c != null)
-                _controlPanelViewModel.AttachImageControl(c.ToString());
+            object context = observable.Value;
+            if (context != null)
+                _controlPanelViewModel.AttachImageControl(context.ToString());
         }
 
         /// <summary>
@@ -131,8 +131,8 @@ namespace BELROREL.DIOS.Modules.ImageView
         /// </summary>
         private void txtlabel_Click(object sender, RoutedEventArgs e)
         {
-            object c = (sender as Button).Content;
-            _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("RejectImageCompleted", c, "MainControlPanelVM-ExamListVM"));
+            object content = (sender as Button).Content;
+            _eventAggregator.GetEvent<MultipurposeEvent>().Publish(new MultipurposeEventArgs("RejectImageCompleted", content, "MainControlPanelVM-ExamListVM"));
         }
         /// <summary>
         /// 退片理由返回信息

@@ -1315,7 +1315,6 @@ namespace LANVETOR.DIOS.Modules.ImageView.ControlPanel
             string previousPrimarySopUID = changeinfo["PreviousPrimarySopUID"];
             string targetItemExposeStatus = changeinfo["TargetItemExposeStatus"];
             string targetPrimarySopUID = changeinfo["TargetPrimarySopUID"];
-            var tembuttondisable = ButtonDisabledInMultigrid;
             var needReload = false;
             _logger.Info("OnListItemSelectedChanged(param):previousItemImageStatus=" + previousItemImageStatus + ",previousPrimarySopUID=" + previousPrimarySopUID
                 + ",targetItemExposeStatus=" + targetItemExposeStatus + ",targetPrimarySopUID=" + targetPrimarySopUID+",ButtonDisabledInMultigrid="+ ButtonDisabledInMultigrid.ToString());
