@@ -29,12 +29,12 @@ namespace BELROREL.DIOS.Modules.ImageView
         /// <param name="containerProvider"></param>
         public void OnInitialized(IContainerProvider containerProvider)
         {
-            var workflowManger = containerProvider.Resolve<BELROREL.RAD.Infrastructure.WorkFlow.WorkFlowManager>();
+            var workflowManager = containerProvider.Resolve<BELROREL.RAD.Infrastructure.WorkFlow.WorkFlowManager>();
             var wf = containerProvider.Resolve<ImageViewWorkFlow>();
             // WorkFlowName must be set before registration so that the manager files this step
             // under "Process".
             wf.Initialize();
-            workflowManger.RegisterWorkFlow(wf);
+            workflowManager.RegisterWorkFlow(wf);
 
             var imageControlManager = containerProvider.Resolve<ImageControlManager>();
             // Initialized after the workflow is resolved, and both share the one singleton
